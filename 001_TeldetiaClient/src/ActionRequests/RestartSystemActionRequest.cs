@@ -1,0 +1,31 @@
+using System;
+using System.Diagnostics;
+using System.Net.Http.Formatting;
+using System.Windows;
+
+namespace Teldetia.Client.ActionRequests
+{
+    public class RestartSystemActionRequest : IActionRequest
+    {
+        public ActionTypeEnum ActionType
+        {
+            get
+            {
+                return ActionTypeEnum.RESTRATSYATEM;
+            }
+
+
+        }
+        public bool ProcessRequest(string token,string licenseKey, string playerKey)
+        {
+            ActionRequestResult result = new ActionRequestResult();
+            result.ActionType = this.ActionType;
+            result.ProcessedPlayerDateTime = DateTimeOffset.Now;
+            result.CurrentActionRequestState = ActionRequestState.INPROCESS;
+            var service = new Server.ActionRequestService();
+            var response = service.ProcessRequest(result, token, licenseKey, playerKey);
+            System.Diagnostics.Process.Start("shutdown.exe", "-r -f -t 0");
+            return true;
+        }
+    }
+}
