@@ -21,7 +21,7 @@ namespace Teldetia.Client
 
             // The count includes this process when its name matches, so one means no other copy is
             // running.
-            var processList=Process.GetProcessesByName("QuarotraClient");
+            var processList=Process.GetProcessesByName("Teldetia.Client");
             if (processList.Length <= 1)
             {
                 Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.RealTime;

@@ -123,7 +123,7 @@ namespace Teldetia.Client
 			playerInfo.PlayerSystemInfo = JsonConvert.SerializeObject(Helper.GetSystemInfo());
 			this.UpdateStatus("updating system info to server");
 			PlayerSystemInfoService playerSystemService = new PlayerSystemInfoService();
-			playerSystemService.SavePlayerSystemInfo(hardwarekey, authcode, playerInfo);
+			playerSystemService.SavePlayerSystemInfo(hardwarekey, authcode, _appsettings.userName, _appsettings.password, playerInfo);
 			this.UpdateStatus("system info updated");
 		}
 

@@ -20,7 +20,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using System.Windows.Threading;
-using TransitionEffects;
 
 namespace Teldetia.Client
 {
@@ -171,7 +170,7 @@ namespace Teldetia.Client
                      new System.Security.Cryptography.CryptoStream(
                        fs,
                        dESCryptoServiceProvider.CreateDecryptor(
-                         System.Text.Encoding.ASCII.GetBytes(RequiredFileManager.word),
+                         System.Text.Encoding.ASCII.GetBytes(Register.word),
                          System.Text.Encoding.ASCII.GetBytes("InitVector")
                          ),
                        System.Security.Cryptography.CryptoStreamMode.Read))

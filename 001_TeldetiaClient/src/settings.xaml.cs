@@ -209,6 +209,9 @@ namespace Teldetia.Client
         private string _userName;
         private string _password;
         private string _token;
+        private string _licenseKey;
+        private string _playerKey;
+        private bool _isActive;
         public string AuthorizationCode
         {
             get { return _authorizationCode; }
@@ -248,6 +251,22 @@ namespace Teldetia.Client
         {
             get { return _token; }
             set { _token = value; }
+        }
+
+        public string LicenseKey
+        {
+            get { return _licenseKey; }
+            set { _licenseKey = value; }
+        }
+        public string PlayerKey
+        {
+            get { return _playerKey; }
+            set { _playerKey = value; }
+        }
+        public bool IsActive
+        {
+            get { return _isActive; }
+            set { _isActive = value; }
         }
 
         public void UpdateToken(string Token)

@@ -1,5 +1,4 @@
 using System;
-using Teldetia.Client.Gateways;
 using Teldetia.Client.LogManger;
 using Teldetia.Client.Agents;
 using System.Xml.Serialization;

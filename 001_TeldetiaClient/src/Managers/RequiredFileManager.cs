@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Teldetia.Client.Gateways;
 using Teldetia.Client.LogManger;
 using System.Xml.Serialization;
 using System.Xml;

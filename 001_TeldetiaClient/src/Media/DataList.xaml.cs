@@ -8,7 +8,6 @@ using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Threading;
-using TransitionEffects;
 using Teldetia.Client;
 using System.Data;
 using log4net;

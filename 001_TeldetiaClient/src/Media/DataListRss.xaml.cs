@@ -270,7 +270,7 @@ namespace Teldetia.Client.Media
                 else
                 {
                     
-                    var m = new FrameworkElementFactory(typeof(Image));
+                    var m = new FrameworkElementFactory(typeof(System.Windows.Controls.Image));
                     m.SetValue(Canvas.LeftProperty, item.left * _option.scaleFactor);
                     m.SetValue(Canvas.TopProperty, item.top * _option.scaleFactor);
                     
@@ -281,7 +281,7 @@ namespace Teldetia.Client.Media
                     m.SetValue(FrameworkElement.WidthProperty, item.height * _option.scaleFactor);
                     m.SetValue(FrameworkElement.HeightProperty, item.width * _option.scaleFactor);
                     // Image columns bind a path string; the converter turns it into a BitmapImage.
-                    m.SetBinding(Image.SourceProperty, new Binding(item.name) { Converter = new StringToBitmapImageConverter() });
+                    m.SetBinding(System.Windows.Controls.Image.SourceProperty, new Binding(item.name) { Converter = new StringToBitmapImageConverter() });
                     myCardHolder.AppendChild(m);
                 }
                 // A repeated column name makes Columns.Add throw; the exception is swallowed so

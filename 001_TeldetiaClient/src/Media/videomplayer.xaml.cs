@@ -1,4 +1,5 @@
 using Teldetia.Client.Managers;
+using Teldetia.Client.Models;
 using Teldetia.Client.ThirdParty;
 using System;
 using System.Diagnostics;

@@ -1,5 +1,3 @@
-using Teldetia.Client.Utils;
-
 namespace Teldetia.Client.Models
 {
     public class DatasetSheetCellDTO

@@ -1,4 +1,3 @@
-using Teldetia.Client.Core;
 using Teldetia.Client.LogManger;
 using System;
 using System.Net;

@@ -1,0 +1,4 @@
+namespace Teldetia.Client.Models
+{
+    public enum FontLineStyle { Normal = 1, Underline }
+}
