@@ -43,6 +43,20 @@ namespace Teldetia.Client.Tests
             Properties.Settings.Default.LibraryPath = Library;
         }
 
+        /// <summary>
+        /// The project's root, the folder that holds Teldetia.slnx.
+        /// </summary>
+        public static string RepositoryRoot
+        {
+            get
+            {
+                string folder = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(folder, "Teldetia.slnx")))
+                    folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+                return folder;
+            }
+        }
+
         public TeldeTiaSettings Settings
         {
             get { return new TeldeTiaSettings { HardwareKey = HardwareKey, AuthorizationCode = AuthCode, token = Server.Token, userName = UserName, password = Password }; }
