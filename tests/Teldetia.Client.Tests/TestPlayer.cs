@@ -20,6 +20,7 @@ namespace Teldetia.Client.Tests
         public const string HardwareKey = "HW1";
         public const string AuthCode = "AUTH1";
 
+        public readonly string Root;
         public readonly string Data;
         public readonly string Library;
         public readonly string AppData;
@@ -27,7 +28,7 @@ namespace Teldetia.Client.Tests
 
         public TestPlayer()
         {
-            string root = Path.Combine(Path.GetTempPath(), "teldetia-" + Guid.NewGuid().ToString("N"));
+            string root = Root = Path.Combine(Path.GetTempPath(), "teldetia-" + Guid.NewGuid().ToString("N"));
             Data = Directory.CreateDirectory(Path.Combine(root, "data")).FullName;
             Library = Directory.CreateDirectory(Path.Combine(root, "library")).FullName;
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
@@ -104,6 +105,13 @@ namespace Teldetia.Client.Tests
         public void Dispose()
         {
             Server.Dispose();
+            try
+            {
+                Directory.Delete(Root, true);
+            }
+            catch (IOException)
+            {
+            }
         }
     }
 }

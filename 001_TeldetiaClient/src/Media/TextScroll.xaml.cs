@@ -83,6 +83,7 @@ namespace Teldetia.Client.Media
                 System.Windows.Media.Animation.Storyboard.SetTargetProperty(doubleAnimation, new System.Windows.PropertyPath("(Canvas.Right)"));
             _storyBoard.Children.Add(doubleAnimation);
             _storyBoard.Begin(this.tbmarquee, true);
+            base.RenderMedia();
 
         }
         #region measure string
