@@ -62,7 +62,7 @@ namespace Teldetia.Client
             {
                 if (_scheduleManager.CheckSchedule())
                     ShowLayout(_scheduleManager.CurrentLayout);
-            }), new object(), 10000, 10000);
+            }), new object(), 30000, 30000);
 
             _statTimer = new Timer(o => RunTimer(o, () => _statLog.SendStats(_appSettings.token, _appSettings.HardwareKey, _appSettings.AuthorizationCode)), new object(), 60000, 60000);
         }

@@ -135,7 +135,7 @@ namespace Teldetia.Client
             switch (item)
             {
                 case ContentListRegionContent content:
-                    option.uri = content.contenttype == ContentTypes.Url || content.contenttype == ContentTypes.TextScroll
+                    option.uri = content.contenttype == ContentTypes.Url
                         ? content.Path
                         : Properties.Settings.Default.LibraryPath + "\\" + Path.GetFileName(content.Path);
                     option.text = content.Path;
