@@ -20,7 +20,7 @@ namespace Teldetia.Client
             string volumeSerial = ReadWmi("SELECT VolumeSerialNumber FROM Win32_LogicalDisk WHERE DeviceID = '" + drive + ":'", "VolumeSerialNumber");
             if (processorId == "" && volumeSerial == "")
                 processorId = Environment.MachineName;
-            return Hashes.MD5(processorId + volumeSerial).ToUpperInvariant();
+            return Hashes.MD5(processorId + volumeSerial);
         }
 
         public static PlayerSystemInfo GetSystemInfo()
