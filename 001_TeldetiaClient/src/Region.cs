@@ -14,7 +14,7 @@ namespace Teldetia.Client
     /// One region of a layout on the layout canvas. It shows the items of its RegionContent in turn,
     /// each for its duration, and records a stat for each. Once every item has played the region
     /// has expired and raises DurationElapsedEvent at the end of each further item; it goes on
-    /// playing until the layout has expired, then starts no new item.
+    /// playing until the layout has expired or it is taken off its canvas, then starts no new item.
     /// </summary>
     public class Region : UserControl
     {
@@ -38,6 +38,7 @@ namespace Teldetia.Client
             _requiredFileManager = requiredFileManager;
             _appSettings = appSettings;
             _statLog = statLog;
+            Unloaded += (sender, e) => Clear();
         }
 
         /// <summary>

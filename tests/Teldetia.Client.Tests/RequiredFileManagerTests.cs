@@ -36,7 +36,7 @@ namespace Teldetia.Client.Tests
         }
 
         [Fact]
-        public void IsValidPathIgnoresMd5CaseAndRefusesUnlistedFiles_IsValidLayoutChecksEachMediaButUrlsAndTheBackground()
+        public void IsValidPathIgnoresMd5CaseAndRefusesUnlistedFiles_IsValidLayoutChecksEachMediaButUrlsAndTextAndTheBackground()
         {
             using (TestPlayer player = new TestPlayer())
             {
@@ -45,8 +45,9 @@ namespace Teldetia.Client.Tests
                 string md5 = TestPlayer.Md5Hex(Encoding.ASCII.GetBytes("pic")).ToLowerInvariant();
                 string image = "{\"Path\":\"media/pic.png\",\"contenttype\":1,\"duration\":5}";
                 string page = "{\"Path\":\"http://127.0.0.1/page\",\"contenttype\":3,\"duration\":5}";
+                string text = "{\"Path\":\"Welcome to the shop\",\"contenttype\":4,\"duration\":5}";
                 string video = "{\"Path\":\"media/clip.mp4\",\"contenttype\":2,\"duration\":5}";
-                File.WriteAllText(Path.Combine(player.Library, "1.xlf"), TestPlayer.Layout(1, "[" + image + "," + page + "]", "bg/pic.png"));
+                File.WriteAllText(Path.Combine(player.Library, "1.xlf"), TestPlayer.Layout(1, "[" + image + "," + page + "," + text + "]", "bg/pic.png"));
                 File.WriteAllText(Path.Combine(player.Library, "2.xlf"), TestPlayer.Layout(1, "[" + image + "," + video + "]"));
                 File.WriteAllText(Path.Combine(player.Library, "3.xlf"), TestPlayer.Layout(1, "[" + image + "]", "bg/missing.png"));
                 RequiredFileManager requiredFiles = new RequiredFileManager();

@@ -540,9 +540,9 @@ namespace Teldetia.Client.Managers
                     {
                         foreach (ContentListRegionContent contentListRegionContent in contentListRegionDTO.contents)
                         {
-                            // URL content is not stored in the library, so there is no file to
-                            // check.
-                            if (contentListRegionContent.contenttype == ContentTypes.Url) continue;
+                            // URL and scrolling-text content is not stored in the library, so there
+                            // is no file to check.
+                            if (contentListRegionContent.contenttype == ContentTypes.Url || contentListRegionContent.contenttype == ContentTypes.TextScroll) continue;
 
                             //Check the media
                             if (!IsValidPath(contentListRegionContent.Path))
