@@ -162,7 +162,7 @@ namespace Teldetia.ServerStub
                 case "api/player/connect/stat":
                 case "api/player/connect/info":
                 case "api/v1.0/screencommunication/actionrequest":
-                    Keep(parts.Length > 3 ? parts[3] : parts[2], body);
+                    Keep(parts[3], body);
                     Send(response, 200, "true");
                     break;
                 default:
