@@ -89,6 +89,7 @@ namespace Teldetia.Client.Watcher
                           if (!(game.Responding))
                           {
                               game.Kill();
+                              numberOfProcess--;
                           }
                           else
                           {
