@@ -7,7 +7,7 @@ namespace Teldetia.Client.Tests
     public class DataSetTests
     {
         [Fact]
-        public void VersionDatasetAndFeedCallsWriteTheFilesTheMediaRead_VersionIsZeroWhenTheServerFails()
+        public void VersionDatasetAndFeedCallsWriteTheFilesTheMediaRead_WhenTheServerFailsVersionIsZeroAndTheFilesStay()
         {
             using (TestPlayer player = new TestPlayer())
             {
@@ -25,6 +25,10 @@ namespace Teldetia.Client.Tests
                 Assert.Equal(feed, File.ReadAllText(Path.Combine(player.Library, "4.rsd")));
 
                 Assert.Equal("0", service.DataSetVersion("3", "not-the-token", TestPlayer.HardwareKey, TestPlayer.AuthCode));
+                Assert.False(service.GetDataset(3, player.Library, "3.xml", "not-the-token", TestPlayer.HardwareKey, TestPlayer.AuthCode));
+                Assert.False(service.GetRssFeed(4, player.Library, "4.rsd", "not-the-token", TestPlayer.HardwareKey, TestPlayer.AuthCode));
+                Assert.Equal(dataset, File.ReadAllText(Path.Combine(player.Library, "3.xml")));
+                Assert.Equal(feed, File.ReadAllText(Path.Combine(player.Library, "4.rsd")));
             }
         }
     }

@@ -9,7 +9,7 @@ namespace Teldetia.Client.Tests
     public class RequiredFileManagerTests
     {
         [Fact]
-        public void RegenerateMarksMatchingFilesCompleteAndDeletesChangedOnes()
+        public void RegenerateMarksMatchingFilesCompleteAndDeletesChangedOnes_ALayoutWithTheSameIdStaysApart()
         {
             using (TestPlayer player = new TestPlayer())
             {
@@ -19,6 +19,7 @@ namespace Teldetia.Client.Tests
                 RequiredFileManager requiredFiles = new RequiredFileManager();
                 requiredFiles.RequiredFileList.AddRange(new[]
                 {
+                    new RequiredFile { Type = PlaylistContentType.Playlist, ContentID = 1, SavedAs = "1.xlf", MD5 = "1" },
                     new RequiredFile { Type = PlaylistContentType.Content, ContentID = 1, SavedAs = "good.png", MD5 = TestPlayer.Md5Hex(Encoding.ASCII.GetBytes("good")) },
                     new RequiredFile { Type = PlaylistContentType.Content, ContentID = 2, SavedAs = "changed.png", MD5 = "0123", Complete = true },
                     new RequiredFile { Type = PlaylistContentType.Content, ContentID = 3, SavedAs = "missing.png", MD5 = "0123", Complete = true },
@@ -28,6 +29,7 @@ namespace Teldetia.Client.Tests
                 requiredFiles.Regenerate();
 
                 Assert.True(requiredFiles.GetRequiredFile(1, PlaylistContentType.Content).Complete);
+                Assert.False(requiredFiles.GetRequiredFile(1, PlaylistContentType.Playlist).Complete);
                 Assert.True(requiredFiles.GetRequiredFile(42, PlaylistContentType.Playlist).Complete);
                 Assert.False(requiredFiles.GetRequiredFile(2, PlaylistContentType.Content).Complete);
                 Assert.False(File.Exists(Path.Combine(player.Library, "changed.png")));

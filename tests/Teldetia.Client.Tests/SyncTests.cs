@@ -8,7 +8,7 @@ namespace Teldetia.Client.Tests
     public class SyncTests
     {
         [Fact]
-        public void NewStampWritesScheduleAndMergesRequiredFiles_SameStampOrFailedDownloadChangesNothing()
+        public void NewStampWritesScheduleAndMergesRequiredFiles_SameStampOrFailedDownloadChangesNothing_AndTheNextPollRetries()
         {
             using (TestPlayer player = new TestPlayer())
             {
@@ -40,6 +40,13 @@ namespace Teldetia.Client.Tests
                 tracker.SyncFile(false, "6", "not-the-token", TestPlayer.HardwareKey, TestPlayer.AuthCode);
                 Assert.Equal("5", tracker.CurrentVersionStamp);
                 Assert.Equal(2, requiredFiles.RequiredFileList.Count);
+
+                string server = Properties.Settings.Default.ClientServer;
+                Properties.Settings.Default.ClientServer = "http://127.0.0.1:1";
+                tracker.SyncFile(false, "6", player.Server.Token, TestPlayer.HardwareKey, TestPlayer.AuthCode);
+                Properties.Settings.Default.ClientServer = server;
+                tracker.SyncFile(false, "6", player.Server.Token, TestPlayer.HardwareKey, TestPlayer.AuthCode);
+                Assert.Equal("6", tracker.CurrentVersionStamp);
             }
         }
     }

@@ -51,7 +51,7 @@ namespace Teldetia.Client.Agents
                 string md5 = rf.Type == PlaylistContentType.Content ? _requiredFileManager.CalcMD5(rf.SavedAs) : _requiredFileManager.CalcLayoutMD5(rf.SavedAs);
                 if (string.Equals(md5, rf.MD5, StringComparison.OrdinalIgnoreCase))
                 {
-                    _requiredFileManager.MarkComplete(fileId, md5);
+                    _requiredFileManager.MarkComplete(fileId, rf.Type, md5);
                 }
                 else
                 {

@@ -60,8 +60,18 @@ namespace Teldetia.Client.Agents
             logger.LogInfoMessage("ScheduleAgent - Run--Thread Started");
             bool isDownloaded;
             var scheduleService = new ScheduleService();
-            // Result blocks this thread until the service call finishes.
-            var responseString = scheduleService.GetSchedule(hardwareKey, authCode, _token).Result;
+            string responseString;
+            try
+            {
+                // Result blocks this thread until the service call finishes.
+                responseString = scheduleService.GetSchedule(hardwareKey, authCode, _token).Result;
+            }
+            catch (Exception ex)
+            {
+                // A call that fails (no connection, a timeout) counts as a failed download below.
+                logger.LogException("Schedule Agent - Run-Unable to get the schedule", ex);
+                responseString = "";
+            }
             // An empty or whitespace response counts as a failed download, and nothing is written.
             if (!String.IsNullOrWhiteSpace(responseString))
             {

@@ -106,9 +106,7 @@ namespace Teldetia.Client.Managers
                     }
                     else
                     {
-                        // MarkComplete matches by ContentID only, so it updates the first entry
-                        // with that ID whatever its type.
-                        MarkComplete(rf.ContentID, RealMd5);
+                        MarkComplete(rf.ContentID, rf.Type, RealMd5);
                     }
                 }
                 else
@@ -269,13 +267,13 @@ namespace Teldetia.Client.Managers
         /// Marking an entry complete also clears Downloading and records the checksum that was just
         /// checked.
         /// </summary>
-        public void MarkComplete(int id, string md5)
+        public void MarkComplete(int id, PlaylistContentType fileType, string md5)
         {
             lock (_locker)
             {
                 for (int i = 0; i < RequiredFileList.Count; i++)
                 {
-                    if (RequiredFileList[i].ContentID == id)
+                    if ((RequiredFileList[i].ContentID == id) && (RequiredFileList[i].Type == fileType))
                     {
                         RequiredFileList[i].Complete = true;
                         RequiredFileList[i].Downloading = false;

@@ -31,7 +31,7 @@ namespace Teldetia.Client.Server
                 httpClient.DefaultRequestHeaders.Accept.Clear();
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
-                PlayerTimeStampDTO timeStamp = null;
+                PlayerTimeStampDTO timeStamp = new PlayerTimeStampDTO();
 
                 using (HttpResponseMessage response = await httpClient.GetAsync("/api/Player/Connect/NewDataAvalable/" + hardwareKey + "/" + authCode))
                 {

@@ -27,6 +27,8 @@ namespace Teldetia.Client.Server
                         {
                             content = response.Content.ReadAsStringAsync().Result;
                         }
+                        else
+                            return false;
 
                         var fileName = string.Format("{1}\\{0}", libraryPath, path);
                         using (System.IO.StreamWriter file = new System.IO.StreamWriter(fileName))
@@ -65,6 +67,8 @@ namespace Teldetia.Client.Server
                         {
                             content = response.Content.ReadAsStringAsync().Result;
                         }
+                        else
+                            return false;
 
                         var fileName = string.Format("{1}\\{0}", libraryPath, path);
                         using (System.IO.StreamWriter file = new System.IO.StreamWriter(fileName))
