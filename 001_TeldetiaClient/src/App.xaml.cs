@@ -57,9 +57,10 @@ namespace Teldetia.Client
             else
             {
                 // Win32 show commands: 6 minimizes and 9 restores. Doing both brings the running
-                // copy's window to the front.
+                // copy's window to the front; then this copy, which opened no window, ends.
                 ShowWindowAsync(processList[0].MainWindowHandle, 6);
                 ShowWindowAsync(processList[0].MainWindowHandle, 9);
+                Shutdown();
             }
         }
 

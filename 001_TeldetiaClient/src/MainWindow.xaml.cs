@@ -298,7 +298,7 @@ namespace Teldetia.Client
         private void WakeupScreen() {
             int WM_SYSCOMMAND = 0x0112;
             int SC_MONITORPOWER_WAKEUP = 61808; //WakeUp Screen
-            SendMessage(new IntPtr(0xffff), WM_SYSCOMMAND, (IntPtr)SC_MONITORPOWER_WAKEUP, (IntPtr)1);
+            SendMessage(new IntPtr(0xffff), WM_SYSCOMMAND, (IntPtr)SC_MONITORPOWER_WAKEUP, (IntPtr)(-1));
             int MOUSEEVENTF_MOVE = 0x0001;
             mouse_event(MOUSEEVENTF_MOVE, 0, -1, 0, UIntPtr.Zero);
         }
@@ -343,7 +343,7 @@ namespace Teldetia.Client
                     var serializer = new JsonSerializer();
                     layout = serializer.Deserialize<PlaylistTemplateDTO>(reader);
                 }
-                xlfLastModifiedTime = System.IO.File.GetLastWriteTime(layoutPath);
+                xlfLastModifiedTime = System.IO.File.GetLastWriteTime(Teldetia.Client.Properties.Settings.Default.LibraryPath + "\\" + layoutPath);
             }
             catch (Exception ex)
             {
@@ -619,15 +619,23 @@ namespace Teldetia.Client
         {
             System.Threading.ThreadPool.QueueUserWorkItem(o =>
             {
-                BitmapImage bitmapImage = new BitmapImage();
-                bitmapImage.BeginInit();
-                bitmapImage.UriSource = image;
-                bitmapImage.DecodePixelHeight = (int)height;
-                bitmapImage.DecodePixelWidth = (int)width;
-                bitmapImage.EndInit();
-                bitmapImage.Freeze();
+                try
+                {
+                    BitmapImage bitmapImage = new BitmapImage();
+                    bitmapImage.BeginInit();
+                    bitmapImage.UriSource = image;
+                    bitmapImage.DecodePixelHeight = (int)height;
+                    bitmapImage.DecodePixelWidth = (int)width;
+                    bitmapImage.EndInit();
+                    bitmapImage.Freeze();
 
-                this.Dispatcher.BeginInvoke(new Action(() => { this.mainGrid.Background = new ImageBrush(bitmapImage); }));
+                    this.Dispatcher.BeginInvoke(new Action(() => { this.mainGrid.Background = new ImageBrush(bitmapImage); }));
+                }
+                catch (Exception ex)
+                {
+                    // This runs on a pool thread, where an exception would end the program.
+                    logger.LogException("MainForm - GenerateBackgroundImage-Unable to load the background: " + ex.Message, ex);
+                }
             });
         }
 

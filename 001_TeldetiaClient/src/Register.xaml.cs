@@ -135,6 +135,7 @@ namespace Teldetia.Client
                 _appsettings.password = password;
                 _appsettings.HardwareKey = hardwareKey;
                 _appsettings.AuthorizationCode = licenseKey;
+                lock (_locker)
                 using (Stream fStream = File.Open(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\TeldeTia\\" + Properties.Settings.Default.AppSettings, FileMode.Create))
                 {
                     DESCryptoServiceProvider des = new DESCryptoServiceProvider();

@@ -1,3 +1,5 @@
+using System;
+using Teldetia.Client.LogManger;
 using Teldetia.Client.Managers;
 using Teldetia.Client.Server;
 using System.Threading;
@@ -11,6 +13,7 @@ namespace Teldetia.Client.Agents
         public ClientInfo _clientInfo { get; set; }
 
         private ChangeTrackService service;
+        private ILogger logger = new Logger(typeof(ChangeTrackerAgent));
         private bool _forceStop = false;
 
         private ManualResetEvent _manualReset = new ManualResetEvent(false); 
@@ -41,8 +44,9 @@ namespace Teldetia.Client.Agents
                         if (!string.IsNullOrWhiteSpace(result.Result) && result.Result != "0")
                             _ChangeTrackerManager.SyncFile(result.Force, result.Result, _teldeTiaSettings.token, _teldeTiaSettings.HardwareKey, _teldeTiaSettings.AuthorizationCode);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        logger.LogException("ChangeTrackerAgent - unable to check for new data", ex);
                     }
 
                     service = null;

@@ -27,7 +27,7 @@ namespace Teldetia.Client.Media
         private RegionOptions _option;
         /// <summary>
         /// Current is the first row of the next page to show. index is only used to detect when a
-        /// page ran past the last row.
+        /// page reached the last row.
         /// </summary>
         private int Current = 0, pageSize, index;
         public int ImageSize
@@ -144,14 +144,13 @@ namespace Teldetia.Client.Media
                 if (someData != null && someData.Count() > 0)
                 {
                     DataList.DataContext = someData.CopyToDataTable().DefaultView;
-                    // The next page starts one row before this page ends, so the last row of each
-                    // page is shown again. For example, with pageSize 5 and Current 0, rows 0–4
-                    // are shown and then Current becomes 4.
-                    Current = Current + pageSize - 1;
-                    // Wraps to the first row once this page reached past the end. For example,
-                    // with 12 rows and pageSize 5, the page starting at 8 gives index 13 > 12 and
-                    // resets to 0.
-                    if (index > sourceLength)
+                    // The next page starts right after this one. For example, with pageSize 5 and
+                    // Current 0, rows 0–4 are shown and then Current becomes 5.
+                    Current = Current + pageSize;
+                    // Wraps to the first row once this page reached the end. For example, with 12
+                    // rows and pageSize 5, the page starting at 10 gives index 15 >= 12 and resets
+                    // to 0.
+                    if (index >= sourceLength)
                     {
                         index = 0;
                         Current = 0;

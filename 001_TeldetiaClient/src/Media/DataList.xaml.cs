@@ -178,9 +178,17 @@ namespace Teldetia.Client.Media
             {
                 processing = true;
                 var getDataSetTask = Task<bool>.Factory.StartNew(() => dservice.GetDataset(_mediaId, Client.Properties.Settings.Default.LibraryPath, "" + _mediaId + ".xml", _teldeTiaSettings.token, _teldeTiaSettings.HardwareKey, _teldeTiaSettings.AuthorizationCode));
-                await getDataSetTask;
-                // Runs back on the dispatcher after the await, so _dt is changed on the UI thread.
-                excelToDataset();
+                try
+                {
+                    await getDataSetTask;
+                    // Runs back on the dispatcher after the await, so _dt is changed on the UI thread.
+                    excelToDataset();
+                }
+                catch
+                {
+                    // A dataset file that can't be read is left as it is; a later tick tries again.
+                }
+                processing = false;
             }
         }
 
@@ -229,8 +237,7 @@ namespace Teldetia.Client.Media
                     index = 0;
                     _Current = 0;
                 }
-                // This is reached only when the file exists. If the file is missing, processing
-                // stays true and later version changes start no download.
+                // dataUpdater_Tick also clears processing when the file is missing or can't be read.
                 processing = false;
             }
         }

@@ -146,7 +146,7 @@ namespace Teldetia.Client.Media
             }
             if (this._dataUpdater != null)
             {
-                this._dataUpdater.Tick -= new System.EventHandler(dataRefresh_Tick);
+                this._dataUpdater.Tick -= new System.EventHandler(dataUpdater_Tick);
                 this._dataUpdater.Stop();
                 this._dataUpdater = null;
             }
@@ -170,10 +170,17 @@ namespace Teldetia.Client.Media
             {
                 return dservice.GetRssFeed(_mediaId, Teldetia.Client.Properties.Settings.Default.LibraryPath, _mediaId + ".rsd", _teldeTiaSettings.token, _teldeTiaSettings.HardwareKey, _teldeTiaSettings.AuthorizationCode);
             });
-            await workerTask;
-            // The await resumes on the dispatcher thread, so the table the ListView is bound to is
-            // rebuilt on the UI thread.
-            this.excelToDataset();
+            try
+            {
+                await workerTask;
+                // The await resumes on the dispatcher thread, so the table the ListView is bound
+                // to is rebuilt on the UI thread.
+                this.excelToDataset();
+            }
+            catch
+            {
+                // A feed file that can't be read is left as it is; the next tick fetches it again.
+            }
             processing = false;
         }
         DataTable _dt = new DataTable();//记录当前查询的数据
@@ -278,8 +285,8 @@ namespace Teldetia.Client.Media
                     m.SetValue(FrameworkElement.HorizontalAlignmentProperty, System.Windows.HorizontalAlignment.Left);
                     m.SetValue(FrameworkElement.VerticalAlignmentProperty, System.Windows.VerticalAlignment.Top);
                     
-                    m.SetValue(FrameworkElement.WidthProperty, item.height * _option.scaleFactor);
-                    m.SetValue(FrameworkElement.HeightProperty, item.width * _option.scaleFactor);
+                    m.SetValue(FrameworkElement.WidthProperty, item.width * _option.scaleFactor);
+                    m.SetValue(FrameworkElement.HeightProperty, item.height * _option.scaleFactor);
                     // Image columns bind a path string; the converter turns it into a BitmapImage.
                     m.SetBinding(System.Windows.Controls.Image.SourceProperty, new Binding(item.name) { Converter = new StringToBitmapImageConverter() });
                     myCardHolder.AppendChild(m);
@@ -312,7 +319,7 @@ namespace Teldetia.Client.Media
             }
             if (this._dataUpdater != null)
             {
-                this._dataUpdater.Tick -= new System.EventHandler(dataRefresh_Tick);
+                this._dataUpdater.Tick -= new System.EventHandler(dataUpdater_Tick);
                 this._dataUpdater.Stop();
                 this._dataUpdater = null;
             }

@@ -69,13 +69,21 @@ namespace Teldetia.Client.Media
             var datasetVersion = await Task<string>.Factory.StartNew(() => dataChecker.DataSetVersion(_mediaId.ToString(), _teldeTiaSettings.token, _teldeTiaSettings.HardwareKey, _teldeTiaSettings.AuthorizationCode));
 
             // "0" is treated as no version available. The processing flag keeps a second download
-            // from starting while one is pending. excelToDataset() clears the flag only when the
-            // file exists.
+            // from starting while one is pending. It is cleared once the download and the reload
+            // are over, whether or not the file could be read.
             if (datasetVersion != "0" && datasetVersion != rowVers && !processing)
             {
                 processing = true;
-                var getFile = await Task<bool>.Factory.StartNew(() => dataChecker.GetDataset(_mediaId, Teldetia.Client.Properties.Settings.Default.LibraryPath, _mediaId + ".xml", _teldeTiaSettings.token, _teldeTiaSettings.HardwareKey, _teldeTiaSettings.AuthorizationCode));
-                excelToDataset();
+                try
+                {
+                    var getFile = await Task<bool>.Factory.StartNew(() => dataChecker.GetDataset(_mediaId, Teldetia.Client.Properties.Settings.Default.LibraryPath, _mediaId + ".xml", _teldeTiaSettings.token, _teldeTiaSettings.HardwareKey, _teldeTiaSettings.AuthorizationCode));
+                    excelToDataset();
+                }
+                catch
+                {
+                    // A dataset file that can't be read is left as it is; a later tick tries again.
+                }
+                processing = false;
             }
         }
         private void init()
@@ -214,17 +222,16 @@ namespace Teldetia.Client.Media
                     doubleAnimation.From = this.Width;
                     doubleAnimation.To = -(tbmarquee.Width);
                     doubleAnimation.RepeatBehavior = RepeatBehavior.Forever;
-                    var x = SystemParameters.PrimaryScreenWidth;
+                    var x = this.Width;
                     var v = 100;
-                    // Speed is 100 pixels per second, measured over the screen width plus the text
-                    // width. For example, 1920 + 880 = 2800 px gives 28 s. The distance actually
-                    // travelled is the region width plus the text width.
+                    // Speed is 100 pixels per second over the distance travelled, the region width
+                    // plus the text width. For example, 1920 + 880 = 2800 px gives 28 s.
                     var time = Math.Abs(x + tbmarquee.Width) / v;
                     doubleAnimation.Duration = new Duration(TimeSpan.FromSeconds(time));
                     Storyboard.SetTargetProperty(doubleAnimation, new PropertyPath("(Canvas.Left)"));
-                    // Each reload adds another animation of the same instance to the storyboard's
-                    // children.
-                    _storyBoard.Children.Add(doubleAnimation);
+                    // The one animation is added once; a reload changes it and begins it again.
+                    if (!_storyBoard.Children.Contains(doubleAnimation))
+                        _storyBoard.Children.Add(doubleAnimation);
                     // The true argument makes the storyboard controllable, so it could be stopped
                     // or paused later.
                     _storyBoard.Begin(tbmarquee, true);

@@ -91,8 +91,15 @@ namespace Teldetia.Client.Media
             // The download runs on a worker thread so the dispatcher stays free to animate while
             // the feed is fetched into LibraryPath as <id>.rsd.
             var t = Task<bool>.Factory.StartNew(() => dservice.GetRssFeed(_mediaId, Properties.Settings.Default.LibraryPath, _mediaId + ".rsd", _teldeTiaSettings.token, _teldeTiaSettings.HardwareKey, _teldeTiaSettings.AuthorizationCode));
-            await t;
-            excelToDataset();
+            try
+            {
+                await t;
+                excelToDataset();
+            }
+            catch
+            {
+                // A feed file that can't be read is left as it is; the next tick fetches it again.
+            }
             processing = false;
         }
         #endregion
@@ -287,16 +294,18 @@ namespace Teldetia.Client.Media
                         doubleAnimation.From = this.Width;
                         doubleAnimation.To = -tbmarquee.Width;
                         doubleAnimation.RepeatBehavior = RepeatBehavior.Forever;
-                        double Width = System.Windows.SystemParameters.PrimaryScreenWidth;
+                        double Width = this.Width;
                         double Height = 100;
-                        // Speed is fixed at 100 units per second over screen width plus text
-                        // width, for example 1920 plus 2080 gives 40 seconds per pass.
+                        // Speed is fixed at 100 units per second over the distance travelled, the
+                        // region width plus the text width, for example 1920 plus 2080 gives 40
+                        // seconds per pass.
                         double transitionTime = (Math.Abs(Width + tbmarquee.Width)) / Height;
                         doubleAnimation.Duration = new Duration(TimeSpan.FromSeconds(transitionTime));
                         Storyboard.SetTargetProperty(doubleAnimation, new PropertyPath("(Canvas.Left)"));
-                        // Each reload adds another animation to the same storyboard, and Begin
+                        // The one animation is added once; on a reload it is changed, and Begin
                         // with the handoff restarts it from the right edge.
-                        _storyBoard.Children.Add(doubleAnimation);
+                        if (!_storyBoard.Children.Contains(doubleAnimation))
+                            _storyBoard.Children.Add(doubleAnimation);
                         _storyBoard.Begin(tbmarquee, true);
                     }
                 }

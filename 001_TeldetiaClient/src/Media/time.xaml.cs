@@ -50,12 +50,10 @@ namespace Teldetia.Client.Media
                     format = "h:mm:ss tt";
                     break;
                 case "c":
-                    // The 24-hour formats still append tt, so the designator shows next to the
-                    // 24-hour value.
-                    format = "HH:mm tt";
+                    format = "HH:mm";
                     break;
                 case "d":
-                    format = "HH:mm:ss tt";
+                    format = "HH:mm:ss";
                     break;
                 default:
                     format = "h:mm tt";

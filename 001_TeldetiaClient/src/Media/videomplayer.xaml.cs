@@ -71,9 +71,9 @@ namespace Teldetia.Client.Media
             
             int t_s_m = (int)t_mlsec;
             // The region ends 2 seconds before the reported length, for example 12.5 becomes 12
-            // seconds plus 500 minus 2000 milliseconds, 10.5 seconds; lengths under 2 seconds give
-            // a negative interval.
-            _mplayerDispatcher.Interval = new TimeSpan( 0, 0, 0, t_sec, t_s_m - 2000);
+            // seconds plus 500 minus 2000 milliseconds, 10.5 seconds; lengths under 2 seconds end
+            // at once.
+            _mplayerDispatcher.Interval = TimeSpan.FromMilliseconds(Math.Max(0, t_sec * 1000 + t_s_m - 2000));
             _mplayerDispatcher.Tick += mplayer_tick;
             _mplayerDispatcher.Start();
 
@@ -141,9 +141,13 @@ namespace Teldetia.Client.Media
             proc.StartInfo.Arguments = string.Format("-loop 1 -identify -ao null -vo null -frames 0 {0} \"{1}\"", "1", (path ?? string.Empty).Replace("\"", string.Empty));
 
             proc.Start();
+            // The error stream is drained in the background, so the player cannot block on it
+            // while its output is read to the end.
+            proc.BeginErrorReadLine();
 
             string line;
             StringReader input = new StringReader(proc.StandardOutput.ReadToEnd());
+            proc.Dispose();
 
             while ((line = input.ReadLine()) != null)
             {
@@ -156,7 +160,8 @@ namespace Teldetia.Client.Media
             }
             try
             {
-                length = Convert.ToDouble(res);
+                // The player prints the length with a dot, whatever the machine's culture.
+                length = Convert.ToDouble(res, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch
             {

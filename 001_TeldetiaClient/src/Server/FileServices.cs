@@ -39,7 +39,7 @@ namespace Teldetia.Client.Server
             // Blocks the calling thread until a download slot is free; the slot is released only
             // in the completion paths below.
             _fileDownloadLimit.WaitOne();
-            string relUrl = string.Format(@"{3}/File?HardwareKey={0}&AuthKey={4}&Type={1}&path={2}", hardwareKey, type, path, deamonTargetServiceUriString,authKey);
+            string relUrl = string.Format(@"{3}/File?HardwareKey={0}&AuthKey={4}&Type={1}&path={2}", hardwareKey, type, Uri.EscapeDataString(path), deamonTargetServiceUriString,authKey);
             try
             {
                 // Type 1 downloads asynchronously and finishes in client_DownloadFileCompleted;

@@ -160,6 +160,7 @@ namespace Teldetia.Client.ThirdParty
                     {
                         this.mplayer.Kill();
                     }
+                    this.mplayer?.Dispose();
                     if (this.stdIn != null)
                     {
                         this.stdIn.Dispose();
