@@ -8,7 +8,6 @@ using log4net;
 using log4net.Config;
 using log4net.Layout;
 using log4net.Appender;
-using Teldetia.Client.Watcher;
 
 
 namespace Teldetia.Client.Watcher
@@ -37,14 +36,14 @@ namespace Teldetia.Client.Watcher
                 // param[0] throws, and the error is logged below.
                 string home = param[0].Replace("\"", "");
 
-                string _processName = "Teldetia.Client";
+                string processName = "Teldetia.Client";
                 // For example, the argument C:\Teldetia gives C:\Teldetia\app\Teldetia.Client.exe.
                 // GetProcessesByName takes the name without ".exe".
                 string programName = home + @"\app\Teldetia.Client.exe";
 
                 Console.WriteLine(home);
 
-                checkProcessStatus(_processName, programName);
+                checkProcessStatus(processName, programName);
             }
             catch (Exception ex)
             {
@@ -60,7 +59,7 @@ namespace Teldetia.Client.Watcher
         /// Kills hung copies and copies older than _restartSpan. A new copy is started only when no
         /// process had the name, or when the running count drops to zero.
         /// </summary>
-        public static void checkProcessStatus(string _processName,string programName)
+        public static void checkProcessStatus(string processName,string programName)
         {
             // Time span is required to restart process
             //Thought by weeks might the better option
@@ -71,9 +70,9 @@ namespace Teldetia.Client.Watcher
              try
               {
                   // Gets all the process that matches the process name
-                  Process[] processes = Process.GetProcessesByName(_processName);
+                  Process[] processes = Process.GetProcessesByName(processName);
 
-                  // If we have any processes with the name of the game
+                  // If we have any processes with the name of the player
                   if (processes.Any())
                   {
                       // Count the amount of processes runing
@@ -81,24 +80,24 @@ namespace Teldetia.Client.Watcher
                       int numberOfProcess = processes.Count();
 
                       // Loop through all instances of the process
-                      foreach (var game in processes)
+                      foreach (var player in processes)
                       {
 
-                          // If the game window have stopped responding
+                          // If the player window have stopped responding
                           // Kill this proccess
-                          if (!(game.Responding))
+                          if (!(player.Responding))
                           {
-                              game.Kill();
+                              player.Kill();
                               numberOfProcess--;
                           }
                           else
                           {
                               // Good for long running memory processes
-                              // Checs if the game have been running for the amount of time we allow
-                              if (DateTime.Now - game.StartTime > _restartSpan)
+                              // Checs if the player have been running for the amount of time we allow
+                              if (DateTime.Now - player.StartTime > _restartSpan)
                               {
-                                  // Kill the game
-                                  game.Kill();
+                                  // Kill the player
+                                  player.Kill();
                                   // Decrement count
                                   numberOfProcess--;
                               }
@@ -106,7 +105,7 @@ namespace Teldetia.Client.Watcher
                       }
 
                       // If we don't have any more process running after we are doing checking
-                      // We start a new instance of the game
+                      // We start a new instance of the player
                       if (!(numberOfProcess == 0))
                           return;
 
@@ -115,13 +114,11 @@ namespace Teldetia.Client.Watcher
                   // The exe path is handed to explorer.exe, so the shell launches the client and
                   // Process.Start returns without waiting for it.
                   var explorer = new ProcessStartInfo();
-                  var filename = "explorer.exe";
-                  explorer.FileName = filename;
-                  var arguments = programName;
-                  explorer.Arguments = arguments;
+                  explorer.FileName = "explorer.exe";
+                  explorer.Arguments = programName;
                   Process.Start(explorer);
 
-                  log.Info("Process" + _processName + "started" + DateTime.Now);
+                  log.Info("Process" + processName + "started" + DateTime.Now);
               }
               catch (Exception ex)
               {
