@@ -79,7 +79,7 @@ namespace Teldetia.Client.Agents
                 // Both sides use the same string MD5 overload, so identical text gives identical
                 // lowercase hashes.
                 var newFileMd5 = Hashes.MD5(responseString);
-                var previousFileMd5 = Hashes.MD5(ScheduleManager.GetScheduleXmlString(ScheduleLocation));
+                var previousFileMd5 = Hashes.MD5(ScheduleManager.GetScheduleJsonString(ScheduleLocation));
                 if (previousFileMd5 != newFileMd5)
                 {
                     logger.LogInfoMessage("Schedule Agent - Run-Received new schedule");

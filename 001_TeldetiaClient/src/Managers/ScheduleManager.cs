@@ -36,7 +36,7 @@ namespace Teldetia.Client.Managers
         /// <summary>
         /// The schedule's text, "" while there is no schedule file.
         /// </summary>
-        public static string GetScheduleXmlString(string location)
+        public static string GetScheduleJsonString(string location)
         {
             lock (_locker)
             {
@@ -105,7 +105,7 @@ namespace Teldetia.Client.Managers
             List<LayoutSchedule> schedule = new List<LayoutSchedule>();
             try
             {
-                string json = GetScheduleXmlString(_scheduleLocation);
+                string json = GetScheduleJsonString(_scheduleLocation);
                 if (json != "")
                     schedule = JsonConvert.DeserializeObject<List<LayoutSchedule>>(json) ?? schedule;
             }
