@@ -18,7 +18,7 @@ namespace Teldetia.Client.Tests
         {
             string configuration = AppDomain.CurrentDomain.BaseDirectory.Contains(Path.DirectorySeparatorChar + "Release" + Path.DirectorySeparatorChar) ? "Release" : "Debug";
             string root = TestPlayer.RepositoryRoot;
-            string watcher = Path.Combine(root, "002_TeldetiaClientWatcher", "bin", configuration, build);
+            string watcher = Path.Combine(root, "Teldetia.Client.Watcher", "bin", configuration, build);
             ProcessStartInfo start = new ProcessStartInfo(host, "\"" + watcher + "\" " + string.Join(" ", args))
             {
                 UseShellExecute = false,
